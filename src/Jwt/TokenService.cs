@@ -31,6 +31,16 @@ namespace AI.Enterprise.Security.Jwt
 
         private readonly object _refreshTokensLock;
 
+        public TokenService(ITokenBuilder tokenBuilder, IMemoryCache memoryCache, ITokenReader tokenReader, IEnumerable<AuthScopeType> scopesWithoutSubject)
+        {
+            _tokenBuilder = tokenBuilder;
+            _memoryCache = memoryCache;
+            _tokenReader = tokenReader;
+            _scopesWithoutSubject = scopesWithoutSubject;
+            _accessTokensLock = new object();
+            _refreshTokensLock = new object();
+        }
+
         public string Create(Guid subject, AuthScopeType scopeType, IDictionary<string, string>? additionalClaims = null)
         {
             if (scopeType == AuthScopeType.AccessTokenScope)
