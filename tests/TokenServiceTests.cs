@@ -6,6 +6,8 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.IdentityModel.Tokens;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using TokenReader = AI.Enterprise.Security.Jwt.TokenReader;
 
@@ -62,6 +64,16 @@ namespace AI.Enterprise.Security.Tests
             Assert.False(_service.ValidateTokenSilent(token));
             Assert.Throws<UnauthorizedAccessException>(() => _service.ValidateRefreshToken(_subject, refreshToken));
             Assert.Throws<SecurityTokenValidationException>(() => _service.ValidateToken(_service.Create(_subject, AuthScopeType.Undefined)));
+        }
+
+        [Fact]
+        public void ConcurrentInvalidationsLoseNoRevocation()
+        {
+            var tokens = Enumerable.Range(0, 50000).Select(i => _service.Create(_subject, AuthScopeType.Web, Named(i.ToString()))).ToList();
+
+            Parallel.ForEach(tokens, _service.Invalidate);
+
+            Assert.All(tokens, token => Assert.False(_service.ValidateTokenSilent(token)));
         }
 
         [Fact]

@@ -31,6 +31,8 @@ namespace AI.Enterprise.Security.Jwt
 
         private readonly object _refreshTokensLock;
 
+        private readonly object _revokedTokensLock;
+
         public TokenService(ITokenBuilder tokenBuilder, IMemoryCache memoryCache, ITokenReader tokenReader, IEnumerable<AuthScopeType> scopesWithoutSubject)
         {
             _tokenBuilder = tokenBuilder;
@@ -39,6 +41,7 @@ namespace AI.Enterprise.Security.Jwt
             _scopesWithoutSubject = scopesWithoutSubject;
             _accessTokensLock = new object();
             _refreshTokensLock = new object();
+            _revokedTokensLock = new object();
         }
 
         public string Create(Guid subject, AuthScopeType scopeType, IDictionary<string, string>? additionalClaims = null)
@@ -53,17 +56,17 @@ namespace AI.Enterprise.Security.Jwt
             var token = CreateInternal(claims, subject, scopeType, additionalClaims).GetToken(subject, claims, scopeType);
             var cacheKey = GetAccessTokenCacheKey(subject);
 
-            var entry = _memoryCache.TryGetValue(cacheKey, out HashSet<string>? tokens);
-
-            if (!entry)
-            {
-                _memoryCache.CreateEntry(cacheKey);
-                tokens = new HashSet<string>();
-                _memoryCache.Set(cacheKey, tokens, TimeSpan.FromDays(CacheExpiredDays));
-            }
-
             lock (_accessTokensLock)
             {
+                var entry = _memoryCache.TryGetValue(cacheKey, out HashSet<string>? tokens);
+
+                if (!entry)
+                {
+                    _memoryCache.CreateEntry(cacheKey);
+                    tokens = new HashSet<string>();
+                    _memoryCache.Set(cacheKey, tokens, TimeSpan.FromDays(CacheExpiredDays));
+                }
+
                 tokens!.Add(token);
             }
 
@@ -127,11 +130,14 @@ namespace AI.Enterprise.Security.Jwt
 
         public void ValidateToken(string token)
         {
-            _memoryCache.TryGetValue(RevokedCacheEntryName, out HashSet<string>? tokens);
-
-            if (tokens is not null && tokens.Contains(token))
+            lock (_revokedTokensLock)
             {
-                throw new UnauthorizedAccessException("Token was revoked");
+                _memoryCache.TryGetValue(RevokedCacheEntryName, out HashSet<string>? tokens);
+
+                if (tokens is not null && tokens.Contains(token))
+                {
+                    throw new UnauthorizedAccessException("Token was revoked");
+                }
             }
 
             var authScopeType = _tokenReader.GetAuthScopeType(token);
@@ -206,7 +212,10 @@ namespace AI.Enterprise.Security.Jwt
         private void InvalidateInternal(string token, bool removeRefreshTokens = false)
         {
             var subject = _tokenReader.GetSubject(token);
-            GetOrCreateRevokedTokens().Add(token);
+            lock (_revokedTokensLock)
+            {
+                GetOrCreateRevokedTokens().Add(token);
+            }
 
             if (removeRefreshTokens)
             {
@@ -216,17 +225,20 @@ namespace AI.Enterprise.Security.Jwt
 
         private HashSet<string> GetOrCreateRevokedTokens()
         {
-            var isExist = _memoryCache.TryGetValue(RevokedCacheEntryName, out HashSet<string>? tokens);
-            if (isExist)
+            lock (_revokedTokensLock)
             {
-                return tokens!;
+                var isExist = _memoryCache.TryGetValue(RevokedCacheEntryName, out HashSet<string>? tokens);
+                if (isExist)
+                {
+                    return tokens!;
+                }
+
+                _memoryCache.CreateEntry(RevokedCacheEntryName);
+                tokens = new HashSet<string>();
+                _memoryCache.Set(RevokedCacheEntryName, tokens, TimeSpan.FromDays(CacheExpiredDays));
+
+                return tokens;
             }
-
-            _memoryCache.CreateEntry(RevokedCacheEntryName);
-            tokens = new HashSet<string>();
-            _memoryCache.Set(RevokedCacheEntryName, tokens, TimeSpan.FromDays(CacheExpiredDays));
-
-            return tokens;
         }
 
         private string RefreshInternal(string token, Guid subject, string refreshToken)
@@ -268,7 +280,10 @@ namespace AI.Enterprise.Security.Jwt
                 {
                     foreach (var token in tokens!)
                     {
-                        cachedRevokedTokens.Add(token);
+                        lock (_revokedTokensLock)
+                        {
+                            cachedRevokedTokens.Add(token);
+                        }
                         tokens!.Remove(token);
                         RemoveRefreshTokens(subject, token);
                     }
